@@ -1,0 +1,108 @@
+using System;
+
+
+using System.ServiceModel;
+
+using System.ServiceModel.Channels;
+
+
+
+
+using RKiss.WSEventing;
+
+
+
+namespace ReceivingServer {
+    class EventingProxy {
+
+
+
+        private static Subscriber instance;
+
+        private SubscriptionManagerClient manager;
+
+        private Identifier id;
+
+
+
+        public EventingProxy() {
+
+            manager = new SubscriptionManagerClient("SubscriptionManager");
+
+        } 
+
+
+
+        public SubscribeResponse Subscribe() {
+
+            SubscribeRequest req = new SubscribeRequest();
+
+            // Set topic
+
+            req.SubscriptionTopic = "messageTest";
+
+            // Set delivery method: push mode
+
+            req.Delivery.DeliveryMode = "http://schemas.xmlsoap.org/ws/2004/08/eventing/DeliveryModes/Push";
+
+            
+
+            // Set notification address
+
+            EndpointAddress address = new EndpointAddress(new Uri("http://localhost:33333/OnNewMessage"));
+
+            req.Delivery.NotifyTo = address;
+
+            // Set expiration time
+
+            req.Expires = new Expires(TimeSpan.FromSeconds(36000));
+
+
+
+            // Call WCF service
+
+            SubscribeResponse response = manager.Subscribe(req);
+
+            // Store identifer
+
+            id = response.SubscriptionManager.Identifier;
+
+            return response; 
+
+        }
+
+
+
+        public UnsubscribeResponse Unsubscribe() {
+
+            // Call WCF
+
+            return manager.Unsubscribe(new UnsubscribeRequest(id));
+
+        }
+
+
+
+        public RenewResponse Renew() {
+
+            // Call WCF
+
+            Renew r = new Renew(new Expires(TimeSpan.FromSeconds(120)));
+
+            RenewRequest req = new RenewRequest(id ,r);
+
+            return manager.Renew(req);
+
+        }
+
+
+
+        public GetStatusResponse GetStatus() {
+
+            return manager.GetStatus(new GetStatusRequest(id));
+
+        }
+
+    }
+
+}

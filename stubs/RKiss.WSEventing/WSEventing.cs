@@ -4,36 +4,43 @@
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.Threading;
 
 namespace RKiss.WSEventing
 {
     [ServiceContract(Namespace = Identifier.Namespace)]
     public interface ISubscriptionManager
     {
-        [OperationContract]
-        SubscribeResponse Subscribe(SubscribeRequest request);
-
-        [OperationContract]
-        UnsubscribeResponse Unsubscribe(UnsubscribeRequest request);
-
-        [OperationContract]
-        RenewResponse Renew(RenewRequest request);
-
-        [OperationContract]
-        GetStatusResponse GetStatus(GetStatusRequest request);
+        [OperationContract] SubscribeResponse Subscribe(SubscribeRequest request);
+        [OperationContract] UnsubscribeResponse Unsubscribe(UnsubscribeRequest request);
+        [OperationContract] RenewResponse Renew(RenewRequest request);
+        [OperationContract] GetStatusResponse GetStatus(GetStatusRequest request);
     }
 
     public class SubscriptionManagerClient : ClientBase<ISubscriptionManager>
     {
         public SubscriptionManagerClient(string endpointConfigurationName) : base(endpointConfigurationName) { }
 
-        public SubscribeResponse Subscribe(SubscribeRequest request) { return Channel.Subscribe(request); }
+        public SubscribeResponse Subscribe(SubscribeRequest request) { return Call(() => Channel.Subscribe(request)); }
+        public UnsubscribeResponse Unsubscribe(UnsubscribeRequest request) { return Call(() => Channel.Unsubscribe(request)); }
+        public RenewResponse Renew(RenewRequest request) { return Call(() => Channel.Renew(request)); }
+        public GetStatusResponse GetStatus(GetStatusRequest request) { return Call(() => Channel.GetStatus(request)); }
 
-        public UnsubscribeResponse Unsubscribe(UnsubscribeRequest request) { return Channel.Unsubscribe(request); }
-
-        public RenewResponse Renew(RenewRequest request) { return Channel.Renew(request); }
-
-        public GetStatusResponse GetStatus(GetStatusRequest request) { return Channel.GetStatus(request); }
+        // Mono's HTTP stack may post the reply to the caller's SynchronizationContext: from a window's
+        // thread, blocked in the call, it never comes. The call is made without it.
+        static T Call<T>(Func<T> call)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
     }
 
     [DataContract(Namespace = Namespace)]
@@ -41,8 +48,7 @@ namespace RKiss.WSEventing
     {
         public const string Namespace = "http://schemas.xmlsoap.org/ws/2004/08/eventing";
 
-        [DataMember]
-        public string Value;
+        [DataMember] public string Value;
 
         public override string ToString() { return Value; }
     }
@@ -52,8 +58,7 @@ namespace RKiss.WSEventing
     {
         public Expires(TimeSpan duration) { Value = DateTime.Now + duration; }
 
-        [DataMember]
-        public DateTime Value;
+        [DataMember] public DateTime Value;
 
         public override string ToString() { return Value.ToString("o"); }
     }
@@ -61,11 +66,8 @@ namespace RKiss.WSEventing
     [DataContract(Namespace = Identifier.Namespace)]
     public class Delivery
     {
-        [DataMember]
-        public string DeliveryMode;
-
-        [DataMember]
-        EndpointAddress10 notifyTo, endTo;
+        [DataMember] public string DeliveryMode;
+        [DataMember] EndpointAddress10 notifyTo, endTo;
 
         public EndpointAddress NotifyTo
         {
@@ -86,19 +88,15 @@ namespace RKiss.WSEventing
     {
         public Renew(Expires expires) { Expires = expires; }
 
-        [DataMember]
-        public Expires Expires;
+        [DataMember] public Expires Expires;
     }
 
     /// <summary>What the subscription manager answers: the subscription and its expiry</summary>
     [DataContract(Namespace = Identifier.Namespace)]
     public class SubscriptionStatus
     {
-        [DataMember]
-        public Identifier Identifier;
-
-        [DataMember]
-        public Expires Expires;
+        [DataMember] public Identifier Identifier;
+        [DataMember] public Expires Expires;
 
         public override string ToString() { return "Identifier: " + Identifier + "\r\nExpires: " + Expires; }
     }
@@ -106,21 +104,15 @@ namespace RKiss.WSEventing
     [MessageContract]
     public class SubscribeRequest
     {
-        [MessageBodyMember]
-        public string SubscriptionTopic;
-
-        [MessageBodyMember]
-        public Delivery Delivery = new Delivery();
-
-        [MessageBodyMember]
-        public Expires Expires;
+        [MessageBodyMember] public string SubscriptionTopic;
+        [MessageBodyMember] public Delivery Delivery = new Delivery();
+        [MessageBodyMember] public Expires Expires;
     }
 
     [MessageContract]
     public class SubscribeResponse
     {
-        [MessageBodyMember]
-        public SubscriptionStatus Body;
+        [MessageBodyMember] public SubscriptionStatus Body;
 
         public SubscriptionStatus SubscriptionManager { get { return Body; } }
     }
@@ -129,11 +121,9 @@ namespace RKiss.WSEventing
     public class UnsubscribeRequest
     {
         public UnsubscribeRequest() { }
-
         public UnsubscribeRequest(Identifier identifier) { Identifier = identifier; }
 
-        [MessageBodyMember]
-        public Identifier Identifier;
+        [MessageBodyMember] public Identifier Identifier;
     }
 
     [MessageContract]
@@ -143,38 +133,30 @@ namespace RKiss.WSEventing
     public class RenewRequest
     {
         public RenewRequest() { }
-
         public RenewRequest(Identifier identifier, Renew renew) { Identifier = identifier; Renew = renew; }
 
-        [MessageBodyMember]
-        public Identifier Identifier;
-
-        [MessageBodyMember]
-        public Renew Renew;
+        [MessageBodyMember] public Identifier Identifier;
+        [MessageBodyMember] public Renew Renew;
     }
 
     [MessageContract]
     public class RenewResponse
     {
-        [MessageBodyMember]
-        public SubscriptionStatus Body;
+        [MessageBodyMember] public SubscriptionStatus Body;
     }
 
     [MessageContract]
     public class GetStatusRequest
     {
         public GetStatusRequest() { }
-
         public GetStatusRequest(Identifier identifier) { Identifier = identifier; }
 
-        [MessageBodyMember]
-        public Identifier Identifier;
+        [MessageBodyMember] public Identifier Identifier;
     }
 
     [MessageContract]
     public class GetStatusResponse
     {
-        [MessageBodyMember]
-        public SubscriptionStatus Body;
+        [MessageBodyMember] public SubscriptionStatus Body;
     }
 }

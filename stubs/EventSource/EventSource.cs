@@ -1,14 +1,22 @@
-// Stand-in for the WS-Eventing event source server that ReceivingServer subscribes to, which is not
-// part of this program and can't be had. It hosts the subscription manager at
-// http://localhost:33334/SubscriptionManager until its standard input ends, and keeps the
-// subscriptions it is given; it prints a line for each request.
+// Stand-in for the WS-Eventing event source server, which can't be had: it keeps subscriptions until
+// its input ends, sends N notifications (N its argument, default 1) for each line, then SubscriptionEnd.
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Xml;
 using RKiss.WSEventing;
 
 namespace EventSource
 {
+    [ServiceContract]
+    interface IOneWay
+    {
+        [OperationContract(IsOneWay = true, Action = "*")]
+        void Send(Message message);
+    }
+
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class EventSource : ISubscriptionManager
     {
@@ -16,11 +24,46 @@ namespace EventSource
 
         static void Main(string[] args)
         {
-            using (new EventSource().Open())
+            EventSource source = new EventSource();
+            using (source.Open())
             {
-                Console.WriteLine("Event source at http://localhost:33334/SubscriptionManager; end the input to stop");
-                Console.In.ReadToEnd();
+                Console.WriteLine("Event source running; end the input to stop it");
+                source.Run(Console.In, args.Length > 0 ? int.Parse(args[0]) : 1);
             }
+        }
+
+        int sent;
+
+        public void Run(TextReader input, int count)
+        {
+            while (input.ReadLine() != null)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    string text = "message " + ++sent;
+                    foreach (SubscribeRequest subscription in Subscriptions.Values)
+                    {
+                        if (subscription.Expires.Value > DateTime.Now)
+                        {
+                            Send(subscription.Delivery.NotifyTo, "http://www.example.org/test/MessageSending",
+                                "<MessageContents xmlns='http://www.example.org/test'><Text>" + text + "</Text></MessageContents>");
+                        }
+                    }
+                }
+            }
+            foreach (var subscription in Subscriptions)
+            {
+                Send(subscription.Value.Delivery.EndTo, "http://schemas.xmlsoap.org/ws/2004/08/eventing/SubscriptionEnd",
+                    "<SubscriptionEnd xmlns='http://schemas.xmlsoap.org/ws/2004/08/eventing'><Identifier>" + subscription.Key
+                    + "</Identifier><Status>SourceShuttingDown</Status></SubscriptionEnd>");
+            }
+        }
+
+        static void Send(EndpointAddress to, string action, string body)
+        {
+            ChannelFactory<IOneWay> factory = new ChannelFactory<IOneWay>(new BasicHttpBinding(), to);
+            factory.CreateChannel().Send(Message.CreateMessage(MessageVersion.Soap11, action, XmlReader.Create(new StringReader(body))));
+            factory.Close();
         }
 
         public ServiceHost Open()
@@ -41,8 +84,7 @@ namespace EventSource
 
         public UnsubscribeResponse Unsubscribe(UnsubscribeRequest request)
         {
-            SubscribeRequest subscription;
-            Find("Unsubscribe", request.Identifier);
+            SubscribeRequest subscription = Find("Unsubscribe", request.Identifier);
             Subscriptions.TryRemove(request.Identifier.Value, out subscription);
             return new UnsubscribeResponse();
         }

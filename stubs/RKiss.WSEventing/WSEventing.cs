@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace RKiss.WSEventing
 {
-    [ServiceContract(Namespace = Identifier.Namespace)]
+    [ServiceContract]
     public interface ISubscriptionManager
     {
         [OperationContract] SubscribeResponse Subscribe(SubscribeRequest request);
@@ -26,8 +26,7 @@ namespace RKiss.WSEventing
         public RenewResponse Renew(RenewRequest request) { return Call(() => Channel.Renew(request)); }
         public GetStatusResponse GetStatus(GetStatusRequest request) { return Call(() => Channel.GetStatus(request)); }
 
-        // Mono's HTTP stack may post the reply to the caller's SynchronizationContext: from a window's
-        // thread, blocked in the call, it never comes. The call is made without it.
+        // Mono's HTTP stack may post a reply to the caller's SynchronizationContext, which a window blocks
         static T Call<T>(Func<T> call)
         {
             SynchronizationContext context = SynchronizationContext.Current;
@@ -43,17 +42,15 @@ namespace RKiss.WSEventing
         }
     }
 
-    [DataContract(Namespace = Namespace)]
+    [DataContract]
     public class Identifier
     {
-        public const string Namespace = "http://schemas.xmlsoap.org/ws/2004/08/eventing";
-
         [DataMember] public string Value;
 
         public override string ToString() { return Value; }
     }
 
-    [DataContract(Namespace = Identifier.Namespace)]
+    [DataContract]
     public class Expires
     {
         public Expires(TimeSpan duration) { Value = DateTime.Now + duration; }
@@ -63,7 +60,7 @@ namespace RKiss.WSEventing
         public override string ToString() { return Value.ToString("o"); }
     }
 
-    [DataContract(Namespace = Identifier.Namespace)]
+    [DataContract]
     public class Delivery
     {
         [DataMember] public string DeliveryMode;
@@ -75,7 +72,6 @@ namespace RKiss.WSEventing
             set { notifyTo = EndpointAddress10.FromEndpointAddress(value); }
         }
 
-        /// <summary>Where the event source sends SubscriptionEnd</summary>
         public EndpointAddress EndTo
         {
             get { return endTo.ToEndpointAddress(); }
@@ -83,7 +79,7 @@ namespace RKiss.WSEventing
         }
     }
 
-    [DataContract(Namespace = Identifier.Namespace)]
+    [DataContract]
     public class Renew
     {
         public Renew(Expires expires) { Expires = expires; }
@@ -91,8 +87,7 @@ namespace RKiss.WSEventing
         [DataMember] public Expires Expires;
     }
 
-    /// <summary>What the subscription manager answers: the subscription and its expiry</summary>
-    [DataContract(Namespace = Identifier.Namespace)]
+    [DataContract]
     public class SubscriptionStatus
     {
         [DataMember] public Identifier Identifier;

@@ -1,15 +1,14 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using System.Windows.Forms;
 using RKiss.WSEventing;
 using Xunit;
 
 namespace ReceivingServer.Tests
 {
-    /// <summary>
-    /// EventingProxy, as the window calls it, against the event source stand-in hosted here
-    /// </summary>
     [Collection("Local server")]
     public class SubscriptionTests : IDisposable
     {
@@ -69,15 +68,32 @@ namespace ReceivingServer.Tests
         [Fact]
         public void SubscribeButtonShowsTheIdentifier()
         {
-            using (Subscriber window = new Subscriber())
-            {
-                window.Show();
-                ((Button)window.Controls["cmdSub"]).PerformClick();
+            Window.On(window => { ((Button)window.Controls["cmdSub"]).PerformClick(); return 0; });
 
-                string output = window.Controls["txtOutput"].Text;
-                Assert.Contains("-------- Subscribe ---------", output);
-                Assert.Contains(source.Subscriptions.Keys.Single(), output);
-            }
+            string output = Window.On(window => window.Controls["txtOutput"].Text);
+            Assert.Contains("-------- Subscribe ---------", output);
+            Assert.Contains(source.Subscriptions.Keys.Single(), output);
+        }
+
+        [Fact]
+        public void NotificationIsShownInTheWindow()
+        {
+            proxy.Subscribe();
+            source.Run(new StringReader("\n"), 1);
+
+            Assert.True(SpinWait.SpinUntil(() => Window.On(window => window.Controls["txtOutput"].Text)
+                .Contains("-------- Message updated ---------\nmessage 1\n"), 10000));
+        }
+
+        [Fact]
+        public void AdminWritesSubscriptionEndWhenTheSourceEnds()
+        {
+            StringWriter console = new StringWriter();
+            Console.SetOut(console);
+            proxy.Subscribe();
+            source.Run(new StringReader(""), 1);
+
+            Assert.True(SpinWait.SpinUntil(() => console.ToString().Contains("<Status>SourceShuttingDown</Status>"), 10000));
         }
     }
 }

@@ -52,6 +52,7 @@ namespace ReceivingServer {
             EndpointAddress address = new EndpointAddress(new Uri("http://localhost:33333/OnNewMessage"));
 
             req.Delivery.NotifyTo = address;
+            req.Delivery.EndTo = new EndpointAddress("http://localhost:33333/Admin");
 
             // Set expiration time
 

@@ -27,11 +27,15 @@ namespace ReceivingServer
             mus = new MessageUpdateService();
             mus.MessageUpdated +=
                 new MessageUpdateService.MessageHandler(mus_MessageUpdated);
+            new ServiceHost(mus).Open();
+            new ServiceHost(typeof(Admin)).Open();
         }
 
         void mus_MessageUpdated(Messages.WS.Eventing.MessageTransferRequest req)
         {
-            PutText(req.message.ToString(), "Message updated");
+            // WCF calls this on its own thread; the window's thread puts the text
+            BeginInvoke(new Action(() =>
+            PutText(req.message.ToString(), "Message updated")));
         }
 
         public void PutText(object text)

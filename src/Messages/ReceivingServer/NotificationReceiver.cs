@@ -40,6 +40,7 @@ namespace ReceivingServer
     /// <summary>
     /// Service class that implements IMessageUpdate contract
     /// </summary>
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
         public class MessageUpdateService : IMessageUpdate
         {
             public delegate void MessageHandler(Messages.WS.Eventing.MessageTransferRequest req);
@@ -50,7 +51,9 @@ namespace ReceivingServer
                 if (update != null)
                 {
                     // Pass update contents to the server
-                    ReceivingServer.GetInstance().UpdateServer(update.GetBody<MessageContents>());
+                    MessageContents contents = update.GetBody<MessageContents>();
+                    ReceivingServer.GetInstance().UpdateServer(contents);
+                    messageHandler?.Invoke(new MessageTransferRequest { message = contents });
                 }
             }
 

@@ -34,8 +34,7 @@ namespace ReceivingServer
         void mus_MessageUpdated(Messages.WS.Eventing.MessageTransferRequest req)
         {
             // WCF calls this on its own thread; the window's thread puts the text
-            BeginInvoke(new Action(() =>
-            PutText(req.message.ToString(), "Message updated")));
+            BeginInvoke(new Action(() => PutText(req.message.ToString(), "Message updated")));
         }
 
         public void PutText(object text)

@@ -88,11 +88,7 @@ namespace ReceivingServer {
 
             // Call WCF
 
-            Renew r = new Renew(new Expires(TimeSpan.FromSeconds(120)));
-
-            RenewRequest req = new RenewRequest(id ,r);
-
-            return manager.Renew(req);
+            return manager.Renew(new RenewRequest(id, new Renew(new Expires(TimeSpan.FromSeconds(120)))));
 
         }
 
